@@ -30,6 +30,7 @@ namespace AutoUpdate
             try
             {
                 txtDownload.Text = "正在获取服务器文件列表";
+                Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
                 string dir = "MelriRio";
                 if (Directory.Exists(dir))
                 {
@@ -62,6 +63,10 @@ namespace AutoUpdate
 
                             }));
                             string filePath = Path.Combine(dir, file);
+                            if (!Path.GetFullPath(filePath).StartsWith(Path.GetFullPath(dir) + Path.DirectorySeparatorChar))
+                            {
+                                throw new IOException("文件路径不在下载目录内:" + file);
+                            }
                             string dirName = Path.GetDirectoryName(filePath);
                             if (!Directory.Exists(dirName))
                             {
@@ -71,26 +76,26 @@ namespace AutoUpdate
                             webResponse = webRequest.GetResponse() as HttpWebResponse;
                             long cl = webResponse.ContentLength;
                             this.Dispatcher.Invoke(new Action(() => { pb.Maximum = cl; }));
-                            s = webResponse.GetResponseStream();
-                            Stream write = new FileStream(filePath, FileMode.Create);
-                            byte[] bytes = new byte[1024];
-                            int count = s.Read(bytes, 0, bytes.Length);
-                            long length = 0;
-                            while (count > 0)
+                            using (s = webResponse.GetResponseStream())
+                            using (Stream write = new FileStream(filePath, FileMode.Create))
                             {
-                                length = count + length;
-                                write.Write(bytes, 0, count);
-                                count = s.Read(bytes, 0, bytes.Length);
-                                this.Dispatcher.Invoke(new Action(() =>
+                                byte[] bytes = new byte[1024];
+                                int count = s.Read(bytes, 0, bytes.Length);
+                                long length = 0;
+                                while (count > 0)
                                 {
-                                    pb.Value = length;
-                                    double tl = Math.Round((double)length / 1000, 0);
-                                    double tc = Math.Round((double)cl / 1000, 0);
-                                    txtJD.Text = string.Format("下载进度({0}/{1})", tl, tc);
-                                }));
+                                    length = count + length;
+                                    write.Write(bytes, 0, count);
+                                    count = s.Read(bytes, 0, bytes.Length);
+                                    this.Dispatcher.Invoke(new Action(() =>
+                                    {
+                                        pb.Value = length;
+                                        double tl = Math.Round((double)length / 1000, 0);
+                                        double tc = Math.Round((double)cl / 1000, 0);
+                                        txtJD.Text = string.Format("下载进度({0}/{1})", tl, tc);
+                                    }));
+                                }
                             }
-                            write.Close();
-                            s.Close();
 
                         }
                         this.Dispatcher.Invoke(new Action(() =>
@@ -106,8 +111,9 @@ namespace AutoUpdate
                         Process.Start("FileChannel.exe");
                         this.Dispatcher.Invoke(new Action(() => { Application.Current.Shutdown(); }));
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        LogHelper.WriteLog(ex.ToString());
                         MessageBox.Show("文件下载失败,请关掉重试!");
                         this.Dispatcher.Invoke(new Action(() => { Application.Current.Shutdown(); }));
                     }
