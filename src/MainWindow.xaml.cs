@@ -16,12 +16,12 @@ namespace AutoUpdate
     public partial class MainWindow : Window
     {
         string m_version;
-        string m_VForm;
-        public MainWindow(string version, string vform)
+        string m_VFrom;
+        public MainWindow(string version, string vfrom)
         {
             InitializeComponent();
             m_version = version;
-            m_VForm = vform;
+            m_VFrom = vfrom;
             this.Loaded += MainWindow_Loaded;
         }
 
@@ -39,7 +39,7 @@ namespace AutoUpdate
                 }
                 Task.Factory.StartNew(() =>
                 {
-                    string url = string.Format("http://update.example/verify/DoLoadUpdate.php?vfrom={0}", m_VForm);
+                    string url = string.Format("http://update.example/verify/DoLoadUpdate.php?vfrom={0}", m_VFrom);
                     HttpWebResponse webResponse = null;
                     try
                     {
@@ -165,7 +165,7 @@ namespace AutoUpdate
                 foreach (var Dir in allDirs)
                 {
                     List<string> dirFiles = GetAllFiles(Dir);
-                    allFilesPath.AddRange(dirFiles.ToArray());
+                    allFilesPath.AddRange(dirFiles);
                 }
 
             }
